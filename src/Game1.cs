@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace madstick2
 {
@@ -243,7 +242,7 @@ namespace madstick2
 
             puck = new Puck(Content, soundBank);
 
-            renderTarget = new RenderTarget2D(graphics.GraphicsDevice, 1280, 720, 1, SurfaceFormat.Color);
+            renderTarget = new RenderTarget2D(graphics.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.None);
         }
 
         protected override void UnloadContent()
@@ -1250,7 +1249,7 @@ namespace madstick2
         {
             // Each scene is drawn into a fixed 1280x720 target. That target is then scaled into
             // the window below.
-            graphics.GraphicsDevice.SetRenderTarget(0, this.renderTarget);
+            graphics.GraphicsDevice.SetRenderTarget(this.renderTarget);
             graphics.GraphicsDevice.Clear(Color.Black);
 
             if (this.mode == Mode.MENUINTRO)
@@ -1270,11 +1269,11 @@ namespace madstick2
                 DrawGame(gameTime);
             }
 
-            this.graphics.GraphicsDevice.SetRenderTarget(0, null);
+            this.graphics.GraphicsDevice.SetRenderTarget(null);
             this.graphics.GraphicsDevice.Clear(Color.Black);
 
             // The target is copied with no blending, so the frame replaces what is already there.
-            sprites.Begin(SpriteBlendMode.None);
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
             Vector2 windowSize;
             Microsoft.Xna.Framework.Graphics.Viewport winViewport = graphics.GraphicsDevice.Viewport;
             windowSize = new Vector2(winViewport.Width, graphics.GraphicsDevice.Viewport.Height);
@@ -1315,7 +1314,7 @@ namespace madstick2
                     (int)(dest.Width * 0.8f),
                     (int)(dest.Height * 0.8f));
             }
-            sprites.Draw(this.renderTarget.GetTexture(), dest, Color.White);
+            sprites.Draw(this.renderTarget, dest, Color.White);
             sprites.End(); 
 
             base.Draw(gameTime);
@@ -1430,7 +1429,7 @@ namespace madstick2
             {
                 alpha = 255;
             }
-            this.sprites.Draw(this.rink2, Game1.RinkRect, rinkPos, new Color(255, 255, 255, alpha));
+            this.sprites.Draw(this.rink2, Game1.RinkRect, rinkPos, Color.White * (alpha / 255.0f));
 
             // Sprites are offset by the camera minus RinkRect's top-left, so world positions land
             // inside the rink area below the HUD strip.
@@ -1464,9 +1463,9 @@ namespace madstick2
 
             // The text alpha pulses between 72 and 200, ten radians per second.
             byte notrans = (byte)((Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10) * 64) + 136);
-            Color white = new Color(255, 255, 255, notrans);
-            Color blue = new Color(134, 147, 255, notrans);
-            Color yellow = new Color(255, 225, 125, notrans);
+            Color white = Color.White * (notrans / 255.0f);
+            Color blue = new Color(134, 147, 255) * (notrans / 255.0f);
+            Color yellow = new Color(255, 225, 125) * (notrans / 255.0f);
             if (this.goal != null && this.goal.IsPlaying)
             {
                 // The scoring team is told apart only by which side of x = 360 the puck lies on.

@@ -102,10 +102,10 @@ namespace madstick2 {
                 posy = (posy + ppos) / 2;
             }
             posy -= position.Y;
-            // This caps the per-call step before Input scales it. At HARD and 60 fps, 15 * 60 *
+            // This caps the per-call step before Input scales it. At EXPERT and 60 fps, 15 * 60 *
             // (1/60) = 15 units per frame.
             float ad = 15;
-            if (difficulty == Game1.Difficulty.EASY) ad = 5;
+            if (difficulty == Game1.Difficulty.NOVICE) ad = 5;
             else if (difficulty == Game1.Difficulty.NORMAL) ad = 10;
             if (Math.Abs(posy) > ad) posy = (posy / Math.Abs(posy)) * ad;
             

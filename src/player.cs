@@ -212,7 +212,7 @@ namespace madstick2 {
             int minY = (int)Game1.Posts.X;
             int maxY = (int)Game1.Posts.Y;
             float maxSpeed = 5;
-            if (difficulty == Game1.Difficulty.EASY) {
+            if (difficulty == Game1.Difficulty.NOVICE) {
                 minY -= 400;
                 maxY += 400;
                 maxSpeed = 3;
