@@ -1324,7 +1324,7 @@ namespace madstick2
         {
             sprites.Begin();
             // The title fades in from black as menuintro rises from 0 to 1.
-            sprites.Draw(this.title, new Rectangle(0, 0, 1280, 720), new Color(Vector4.One * this.menuintro));
+            sprites.Draw(this.title, new Rectangle(0, 0, 1280, 720), new Color(new Vector3(this.menuintro)) * this.menuintro);
             if (this.menuintro > 0.8f)
             {
                 // Each line slides up from 1000 pixels below its place: (cos(p*pi)+1)*500 goes
