@@ -28,7 +28,7 @@ namespace Microsoft.Xna.Framework.Net
 
     public class GamerJoinedEventArgs : EventArgs
     {
-        public NetworkGamer Gamer { get; set; }
+        public NetworkGamer Gamer { get; }
     }
 
     public class NetworkSessionEndedEventArgs : EventArgs

@@ -85,27 +85,24 @@ namespace Tests
             this.Set("whistle", null);
         }
 
-        /// <summary>Sets a field of pad's InputState, as Game1.Update does from the pads and keys.</summary>
-        public void Input(int pad, string field, object value)
-        {
-            Array keys = this.Get<Array>("keys");
-            object state = keys.GetValue(pad);
-            state.GetType().GetField(field).SetValue(state, value);
-            keys.SetValue(state, pad);
-        }
-
         public T Key<T>(int pad, string field)
         {
             object state = this.Get<Array>("keys").GetValue(pad);
             return (T)state.GetType().GetField(field).GetValue(state);
         }
 
-        /// <summary>Presses one button on pad 1 for one call of the step, then lets it go.</summary>
+        /// <summary>
+        /// Presses one button on pad 1, in its InputState as Game1.Update sets it, for one call of
+        /// the step, then lets it go.
+        /// </summary>
         public void Press(string field, string method)
         {
-            this.Input(0, field, true);
+            Array keys = this.Get<Array>("keys");
+            object state = keys.GetValue(0);
+            state.GetType().GetField(field).SetValue(state, true);
+            keys.SetValue(state, 0);
             this.Step(method);
-            Array.Clear(this.Get<Array>("keys"));
+            Array.Clear(keys);
         }
 
         /// <summary>The names of the cues that start playing while action runs.</summary>
