@@ -92,16 +92,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// Presses one button on pad 1, in its InputState as Game1.Update sets it, for one call of
-        /// the step, then lets it go.
+        /// Presses one button on pad 1 (or sets a stick to value), in its InputState as
+        /// Game1.Update sets it, for one call of the step, then lets it go.
         /// </summary>
-        public void Press(string field, string method)
+        public void Press(string field, string method, object value = null, double seconds = 1.0 / 60.0)
         {
             Array keys = this.Get<Array>("keys");
             object state = keys.GetValue(0);
-            state.GetType().GetField(field).SetValue(state, true);
+            state.GetType().GetField(field).SetValue(state, value ?? true);
             keys.SetValue(state, 0);
-            this.Step(method);
+            this.Step(method, seconds);
             Array.Clear(keys);
         }
 

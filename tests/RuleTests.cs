@@ -287,6 +287,33 @@ namespace Tests
         }
 
         [Fact]
+        public void Pad1SkatesAndTendsGoalCallsForThePuckAndShootsInAMatch()
+        {
+            this.g.StartMatch();
+
+            // Pass calls the puck from a carrying teammate toward skater 0 at 15. A step of no
+            // time keeps the computer carrier from shooting first.
+            this.PickUp(this.player[2]);
+            Vector2 pass = Vector2.Normalize(this.player[0].Position - this.puck.Position) * 15.0f;
+            this.g.Press("pass", "UpdateGame", true, 0.0);
+            Assert.Null(this.puck.Holder);
+            Near(pass, this.puck.Speed);
+
+            // The left stick, pushed up, skates skater 0 and moves the left goalie up the screen.
+            Vector2 start = this.player[0].Position;
+            this.g.Press("left", "UpdateGame", new Vector2(0.0f, 1.0f));
+            Near(start + new Vector2(0.0f, -0.5f), this.player[0].Position);
+            Assert.Equal(512.0f - 15.0f, this.goalie[0].Position.Y, 3);
+
+            // The right stick aims, and shoot sends the carried puck that way.
+            this.PickUp(this.player[0]);
+            this.g.Press("right", "UpdateGame", new Vector2(0.0f, -1.0f));
+            this.g.Press("shoot", "UpdateGame");
+            Assert.Null(this.puck.Holder);
+            Near(Vector2.UnitY, Vector2.Normalize(this.puck.Speed));
+        }
+
+        [Fact]
         public void TieAtFullTimeGoesTo60SecondsOfOvertimeWhoseFirstGoalEndsTheMatch()
         {
             this.g.StartMatch();
