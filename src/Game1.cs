@@ -939,11 +939,16 @@ namespace madstick2
                     break;
                 }
             }
-            // Quitting returns to the title intro. The song and commentary are left to the menu
-            // code.
+            // Quitting returns to the title intro. The song is left to the menu code; the cue that
+            // is playing stops and the queued commentary is dropped, so none of it carries on.
             if (quit)
             {
                 this.mode = Mode.MENUINTRO;
+                if (comments.Count > 0)
+                {
+                    comments[0].Stop(AudioStopOptions.AsAuthored);
+                }
+                comments.Clear();
                 return;
             }
             for (int i = 0; i < this.keys.Length; ++i)

@@ -60,8 +60,9 @@ namespace madstick2
 
             foreach (Vector2 post in posts)
             {
-                // Posts act as circles of radius 20.
-                if ((position - post).Length() < 20)
+                // Posts act as circles of radius 20. Only a puck moving towards the post bounces,
+                // so one still inside it on the next frame is not turned back.
+                if ((position - post).Length() < 20 && Vector2.Dot(position - post, speed) < 0)
                 {
                     Vector2 normal = Vector2.Normalize(position - post);
                     // Reflects the speed about the normal from the post to the puck, flipping only

@@ -61,6 +61,9 @@ namespace Tests
             this.puck.Speed = new Vector2(5.0f, 1.0f);
             Assert.Contains("post", this.g.Played(() => this.puck.Collide()));
             Near(new Vector2(-5.0f, 1.0f), this.puck.Speed);
+            // Still inside the post on the next frame, the puck moving away keeps its speed.
+            Assert.DoesNotContain("post", this.g.Played(() => this.puck.Collide()));
+            Near(new Vector2(-5.0f, 1.0f), this.puck.Speed);
 
             // A carried puck never scores: puck and carrier are held at the end.
             this.puck.Holder = this.player[0];
