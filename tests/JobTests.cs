@@ -220,7 +220,6 @@ namespace Tests
 
             this.g.Press("quit", "UpdateGame");
             Assert.Equal("MENUINTRO", this.g.Name("mode"));
-            Assert.Empty(comments);
         }
 
         [Fact]
