@@ -43,12 +43,12 @@ namespace madstick2 {
         /// rate. The goalie is then clamped between Posts.X + radius/2 and Posts.Y - radius/2.
         /// </summary>
         public void Input(float y, float time) {
-            float maxY = Game1.Posts.X + this.radius / 2;
-            float minY = Game1.Posts.Y - this.radius / 2;
+            float minY = Game1.Posts.X + this.radius / 2;
+            float maxY = Game1.Posts.Y - this.radius / 2;
 
             this.position.Y += y * 60 * time;
-            if (this.position.Y < maxY) this.position.Y = maxY;
-            else if (this.position.Y > minY) this.position.Y = minY;
+            if (this.position.Y < minY) this.position.Y = minY;
+            else if (this.position.Y > maxY) this.position.Y = maxY;
         }
         public void Puck(Puck puck) {
             // A hit is detected only while the puck centre is inside the goalie radius, with no
@@ -57,9 +57,9 @@ namespace madstick2 {
             if (dif.Length() < radius) {
                 // The push is along the normalised offset, so the puck is moved outward away from
                 // the goalie centre.
-                float ddif = radius - dif.Length() * 0.5f;
+                float push = radius - dif.Length() * 0.5f;
                 dif = Vector2.Normalize(dif);
-                puck.Position += dif * ddif;
+                puck.Position += dif * push;
  
                 // A loose puck keeps its speed and only changes direction, so this acts as a save.
                 // A save queues two commentary cues, but only while fewer than three are pending.
@@ -96,18 +96,18 @@ namespace madstick2 {
             // When the carrier faces +X, the shooting line clamped to the posts is averaged with
             // the puck prediction.
             if (puck.Holder != null && puck.Holder.Direction.X > 0.1f) {
-                float ppos = (position.X - puck.Position.X) / puck.Holder.Direction.X * puck.Holder.Direction.Y + puck.Position.Y;
-                ppos = Math.Max(ppos, Game1.Posts.X);
-                ppos = Math.Min(ppos, Game1.Posts.Y);
-                posy = (posy + ppos) / 2;
+                float aimY = (position.X - puck.Position.X) / puck.Holder.Direction.X * puck.Holder.Direction.Y + puck.Position.Y;
+                aimY = Math.Max(aimY, Game1.Posts.X);
+                aimY = Math.Min(aimY, Game1.Posts.Y);
+                posy = (posy + aimY) / 2;
             }
             posy -= position.Y;
             // This caps the per-call step before Input scales it. At EXPERT and 60 fps, 15 * 60 *
             // (1/60) = 15 units per frame.
-            float ad = 15;
-            if (difficulty == Game1.Difficulty.NOVICE) ad = 5;
-            else if (difficulty == Game1.Difficulty.NORMAL) ad = 10;
-            if (Math.Abs(posy) > ad) posy = (posy / Math.Abs(posy)) * ad;
+            float maxStep = 15;
+            if (difficulty == Game1.Difficulty.NOVICE) maxStep = 5;
+            else if (difficulty == Game1.Difficulty.NORMAL) maxStep = 10;
+            if (Math.Abs(posy) > maxStep) posy = (posy / Math.Abs(posy)) * maxStep;
             
             Input(posy, time);
         }
