@@ -48,14 +48,14 @@ namespace madstick2
             Rectangle ice = Game1.IceRect;
 
             // Posts.X and Posts.Y are the Y coordinates of the two posts at each end.
-            float postsLeft = Game1.Posts.X;
-            float postsRight = Game1.Posts.Y;
+            float postsTop = Game1.Posts.X;
+            float postsBottom = Game1.Posts.Y;
 
             Vector2[] posts = new Vector2[] {
-                new Vector2(Game1.IceRect.Left, postsLeft),
-                new Vector2(Game1.IceRect.Left, postsRight),
-                new Vector2(Game1.IceRect.Right, postsLeft),
-                new Vector2(Game1.IceRect.Right, postsRight)
+                new Vector2(Game1.IceRect.Left, postsTop),
+                new Vector2(Game1.IceRect.Left, postsBottom),
+                new Vector2(Game1.IceRect.Right, postsTop),
+                new Vector2(Game1.IceRect.Right, postsBottom)
             };
 
             foreach (Vector2 post in posts)
@@ -90,7 +90,7 @@ namespace madstick2
                 {
                     // Y must lie strictly between the two posts. A puck exactly on a post's Y
                     // bounces instead of scoring.
-                    if (position.Y < postsRight && position.Y > postsLeft)
+                    if (position.Y < postsBottom && position.Y > postsTop)
                     {
                         speed = Vector2.Zero;
                         return 2;
@@ -116,7 +116,7 @@ namespace madstick2
                 }
                 else
                 {
-                    if (position.Y < postsRight && position.Y > postsLeft)
+                    if (position.Y < postsBottom && position.Y > postsTop)
                     {
                         speed = Vector2.Zero;
                         return 1;
