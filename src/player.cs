@@ -133,9 +133,9 @@ namespace madstick2 {
             // This resolves overlap by moving the skater out along the line of centres and
             // redirecting its speed outward. The goalie is not moved.
             if (dif.Length() < this.radius + goalie.Radius) {
-                float ddif = this.radius + goalie.Radius - dif.Length();
+                float overlap = this.radius + goalie.Radius - dif.Length();
                 dif = Vector2.Normalize(dif);
-                this.position += dif * ddif;
+                this.position += dif * overlap;
                 this.speed = dif * this.speed.Length();
                 return true;
             }
@@ -238,24 +238,24 @@ namespace madstick2 {
             }
             if (move.Length() > maxSpeed) move = Vector2.Normalize(move) * maxSpeed;
 
-            // move2 drives skating and move drives facing, so a player who yields the puck to a
+            // skateMove drives skating and move drives facing, so a player who yields the puck to a
             // closer teammate still faces the puck or target.
-            Vector2 move2 = move;
+            Vector2 skateMove = move;
             for (int i = 0; i < player.Length; i++) {
                 // If any teammate is nearer the puck, this player moves to its formation spot at
                 // three times the offset from the puck.
                 if (player[i] != this && player[i].Left == Left && Vector2.Distance(player[i].Position, puck.Position) < Vector2.Distance(Position, puck.Position)) {
-                    move2 = puck.Position + this.Offset() * 3 - this.Position;
-                    if (move2.Length() > maxSpeed) move2 = Vector2.Normalize(move2) * maxSpeed;
+                    skateMove = puck.Position + this.Offset() * 3 - this.Position;
+                    if (skateMove.Length() > maxSpeed) skateMove = Vector2.Normalize(skateMove) * maxSpeed;
                 }
             }
-            Input(move2, move, shoot, false, time);
+            Input(skateMove, move, shoot, false, time);
         }
         public void Draw(SpriteBatch sprites, Font font, Vector2 screenPos) {
             float rotation = (float)Math.Atan2(direction.Y, direction.X);        
 
-            Rectangle pos1 = new Rectangle((int)(position.X - screenPos.X), (int)(position.Y - screenPos.Y), skate.Width, skate.Width);
-            sprites.Draw(skate, pos1, new Rectangle(0, (int)anim * skate.Width, skate.Width, skate.Width), Color.White, rotation, new Vector2(skate.Width/2, skate.Width/2), SpriteEffects.None, 0);
+            Rectangle skatePos = new Rectangle((int)(position.X - screenPos.X), (int)(position.Y - screenPos.Y), skate.Width, skate.Width);
+            sprites.Draw(skate, skatePos, new Rectangle(0, (int)anim * skate.Width, skate.Width, skate.Width), Color.White, rotation, new Vector2(skate.Width/2, skate.Width/2), SpriteEffects.None, 0);
             Rectangle pos = new Rectangle((int)(position.X - screenPos.X), (int)(position.Y - screenPos.Y), texture.Width, texture.Height);
             sprites.Draw(texture, pos, null, Color.White, rotation, new Vector2(texture.Width * 0.5f, texture.Height * 0.5f), SpriteEffects.None, 0);
 
