@@ -848,7 +848,7 @@ namespace madstick2
             }
         }
 
-        private void UpdateGameIntro(GameTime time)
+        private void UpdateGameIntro(GameTime gameTime)
         {
             // Commentary is a FIFO queue. Only the head is played. A finished head is disposed and
             // removed, at most one per frame, so the next cue starts on a following frame.
@@ -896,7 +896,7 @@ namespace madstick2
             Vector2 targetPos = new Vector2(Game1.RinkSize.X / 2.0f + (float)Math.Sin((double)this.gameintro * Math.PI * 2.0f) * -Game1.RinkRect.Width / 3.0f, Game1.RinkSize.Y / 2.0f);
             this.screenPos = new Vector2(targetPos.X - Game1.RinkRect.Width / 2, targetPos.Y - Game1.RinkRect.Height / 2);
             // 0.07 per second makes the intro last about 14.3 s.
-            this.gameintro += (float)time.ElapsedGameTime.TotalSeconds * 0.07f;
+            this.gameintro += (float)gameTime.ElapsedGameTime.TotalSeconds * 0.07f;
             if (this.gameintro > 1.0f)
             {
                 this.mode = Mode.GAME;
@@ -1342,19 +1342,19 @@ namespace madstick2
                 offset = (float)(Math.Cos(Math.Min(1.0f, Math.Max(0.0f, (this.menuintro - 0.78f) * 10.0f)) * Math.PI) + 1) * 500.0f;
                 font.DrawText(new Vector2(190.0f, 160.0f + offset), "Assembly 2008", 0.3f, Color.White, sprites);
 
-                float white = 0.4f;
-                float selectedColor = 0.6f + (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10.0) * 0.01f;
-                font.DrawLeft(new Vector2(190.0f, 300.0f + offset), "Single player", this.selected == MainMenu.ONEONONE ? selectedColor : white, sprites);
+                float scale = 0.4f;
+                float selectedScale = 0.6f + (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10.0) * 0.01f;
+                font.DrawLeft(new Vector2(190.0f, 300.0f + offset), "Single player", this.selected == MainMenu.ONEONONE ? selectedScale : scale, sprites);
                 offset = (float)(Math.Cos(Math.Min(1.0f, Math.Max(0.0f, (this.menuintro - 0.82f) * 10.0f)) * Math.PI) + 1) * 500.0f;
-                font.DrawLeft(new Vector2(190.0f, 360.0f + offset), "Multi player", this.selected == MainMenu.TWOONTWO ? selectedColor : white, sprites);
+                font.DrawLeft(new Vector2(190.0f, 360.0f + offset), "Multi player", this.selected == MainMenu.TWOONTWO ? selectedScale : scale, sprites);
                 offset = (float)(Math.Cos(Math.Min(1.0f, Math.Max(0.0f, (this.menuintro - 0.84f) * 10.0f)) * Math.PI) + 1) * 500.0f;
-                font.DrawLeft(new Vector2(190.0f, 420.0f + offset), "Difficulty: " + difficultyNames[(int)this.difficulty], this.selected == MainMenu.DIFFICULTY ? selectedColor : white, sprites);
+                font.DrawLeft(new Vector2(190.0f, 420.0f + offset), "Difficulty: " + difficultyNames[(int)this.difficulty], this.selected == MainMenu.DIFFICULTY ? selectedScale : scale, sprites);
                 offset = (float)(Math.Cos(Math.Min(1.0f, Math.Max(0.0f, (this.menuintro - 0.86f) * 10.0f)) * Math.PI) + 1) * 500.0f;
-                font.DrawLeft(new Vector2(190.0f, 480.0f + offset), "Vibration: " + (this.vibration ? "On" : "Off"), this.selected == MainMenu.VIBRATION ? selectedColor : white, sprites);
+                font.DrawLeft(new Vector2(190.0f, 480.0f + offset), "Vibration: " + (this.vibration ? "On" : "Off"), this.selected == MainMenu.VIBRATION ? selectedScale : scale, sprites);
                 offset = (float)(Math.Cos(Math.Min(1.0f, Math.Max(0.0f, (this.menuintro - 0.88f) * 10.0f)) * Math.PI) + 1) * 500.0f;
-                font.DrawLeft(new Vector2(190.0f, 540.0f + offset), "Safe area: " + safeareaNames[(int)this.safearea], this.selected == MainMenu.SAFEAREA ? selectedColor : white, sprites);
+                font.DrawLeft(new Vector2(190.0f, 540.0f + offset), "Safe area: " + safeareaNames[(int)this.safearea], this.selected == MainMenu.SAFEAREA ? selectedScale : scale, sprites);
                 offset = (float)(Math.Cos(Math.Min(1.0f, Math.Max(0.0f, (this.menuintro - 0.90f) * 10.0f)) * Math.PI) + 1) * 500.0f;
-                font.DrawLeft(new Vector2(190.0f, 600.0f + offset), "Exit", this.selected == MainMenu.EXIT ? selectedColor : white, sprites);
+                font.DrawLeft(new Vector2(190.0f, 600.0f + offset), "Exit", this.selected == MainMenu.EXIT ? selectedScale : scale, sprites);
             }
             sprites.End();
         }
@@ -1366,14 +1366,14 @@ namespace madstick2
             font.DrawText(new Vector2(190.0f, 40.0f), "Mad Stick 2", 1.0f, Color.White, sprites);
             font.DrawText(new Vector2(190.0f, 160.0f), "Assembly 2008", 0.3f, Color.White, sprites);
 
-            float white = 0.4f;
-            float selectedColor = 0.6f + (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10.0) * 0.01f;
-            font.DrawLeft(new Vector2(190.0f, 300.0f), "Single player", this.selected == MainMenu.ONEONONE ? selectedColor : white, sprites);
-            font.DrawLeft(new Vector2(190.0f, 360.0f), "Multi player", this.selected == MainMenu.TWOONTWO ? selectedColor : white, sprites);
-            font.DrawLeft(new Vector2(190.0f, 420.0f), "Difficulty: " + difficultyNames[(int)this.difficulty], this.selected == MainMenu.DIFFICULTY ? selectedColor : white, sprites);
-            font.DrawLeft(new Vector2(190.0f, 480.0f), "Vibration: " + (this.vibration ? "On":"Off"), this.selected == MainMenu.VIBRATION ? selectedColor : white, sprites);
-            font.DrawLeft(new Vector2(190.0f, 540.0f), "Safe area: " + safeareaNames[(int)this.safearea], this.selected == MainMenu.SAFEAREA ? selectedColor : white, sprites);
-            font.DrawLeft(new Vector2(190.0f, 600.0f), "Exit", this.selected == MainMenu.EXIT ? selectedColor : white, sprites);
+            float scale = 0.4f;
+            float selectedScale = 0.6f + (float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10.0) * 0.01f;
+            font.DrawLeft(new Vector2(190.0f, 300.0f), "Single player", this.selected == MainMenu.ONEONONE ? selectedScale : scale, sprites);
+            font.DrawLeft(new Vector2(190.0f, 360.0f), "Multi player", this.selected == MainMenu.TWOONTWO ? selectedScale : scale, sprites);
+            font.DrawLeft(new Vector2(190.0f, 420.0f), "Difficulty: " + difficultyNames[(int)this.difficulty], this.selected == MainMenu.DIFFICULTY ? selectedScale : scale, sprites);
+            font.DrawLeft(new Vector2(190.0f, 480.0f), "Vibration: " + (this.vibration ? "On":"Off"), this.selected == MainMenu.VIBRATION ? selectedScale : scale, sprites);
+            font.DrawLeft(new Vector2(190.0f, 540.0f), "Safe area: " + safeareaNames[(int)this.safearea], this.selected == MainMenu.SAFEAREA ? selectedScale : scale, sprites);
+            font.DrawLeft(new Vector2(190.0f, 600.0f), "Exit", this.selected == MainMenu.EXIT ? selectedScale : scale, sprites);
 
             sprites.End();
         }
@@ -1438,22 +1438,22 @@ namespace madstick2
 
             // Sprites are offset by the camera minus RinkRect's top-left, so world positions land
             // inside the rink area below the HUD strip.
-            Vector2 present = this.screenPos;
-            present.X -= Game1.RinkRect.Left;
-            present.Y -= Game1.RinkRect.Top;
+            Vector2 offset = this.screenPos;
+            offset.X -= Game1.RinkRect.Left;
+            offset.Y -= Game1.RinkRect.Top;
             for (int i = 0; i < this.player.Length; ++i)
             {
                 if (this.inputs[i] != Game1.InputMode.OFF)
                 {
-                    this.player[i].Draw(this.sprites, this.font, present);
+                    this.player[i].Draw(this.sprites, this.font, offset);
                 }
             }
 
             for (int i = 0; i < this.goalie.Length; ++i)
             {
-                this.goalie[i].Draw(this.sprites, present);
+                this.goalie[i].Draw(this.sprites, offset);
             }
-            this.puck.Draw(this.sprites, present);
+            this.puck.Draw(this.sprites, offset);
 
             // The HUD strip covers the top 96 pixels, above RinkRect.
             this.sprites.Draw(this.hud,
@@ -1467,10 +1467,10 @@ namespace madstick2
             this.font.DrawCentered(new Vector2(640.0f, 48.0f), text, 0.5f, sprites);
 
             // The text alpha pulses between 72 and 200, ten radians per second.
-            byte notrans = (byte)((Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10) * 64) + 136);
-            Color white = Color.White * (notrans / 255.0f);
-            Color blue = new Color(134, 147, 255) * (notrans / 255.0f);
-            Color yellow = new Color(255, 225, 125) * (notrans / 255.0f);
+            byte textAlpha = (byte)((Math.Sin(gameTime.TotalGameTime.TotalSeconds * 10) * 64) + 136);
+            Color white = Color.White * (textAlpha / 255.0f);
+            Color blue = new Color(134, 147, 255) * (textAlpha / 255.0f);
+            Color yellow = new Color(255, 225, 125) * (textAlpha / 255.0f);
             if (this.goal != null && this.goal.IsPlaying)
             {
                 // The scoring team is told apart only by which side of x = 360 the puck lies on.
