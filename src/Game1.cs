@@ -893,7 +893,7 @@ namespace madstick2
             // The camera sweeps one full sine cycle over the intro, about 427 pixels
             // (RinkRect.Width/3) each side of the rink centre. It starts moving left because of
             // the negative sign.
-            Vector2 targetPos = new Vector2(Game1.RinkSize.X / 2.0f + (float)Math.Sin((double)this.gameintro * Math.PI * 2.0f) * -Game1.RinkRect.Width / 3.0f, Game1.RinkSize.Y / 2.0f);
+            Vector2 targetPos = new Vector2(Game1.RinkSize.X / 2.0f + (float)Math.Sin(this.gameintro * Math.PI * 2.0f) * -Game1.RinkRect.Width / 3.0f, Game1.RinkSize.Y / 2.0f);
             this.screenPos = new Vector2(targetPos.X - Game1.RinkRect.Width / 2, targetPos.Y - Game1.RinkRect.Height / 2);
             // 0.07 per second makes the intro last about 14.3 s.
             this.gameintro += (float)gameTime.ElapsedGameTime.TotalSeconds * 0.07f;
@@ -1279,9 +1279,8 @@ namespace madstick2
 
             // The target is copied with no blending, so the frame replaces what is already there.
             sprites.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
-            Vector2 windowSize;
-            Microsoft.Xna.Framework.Graphics.Viewport winViewport = graphics.GraphicsDevice.Viewport;
-            windowSize = new Vector2(winViewport.Width, graphics.GraphicsDevice.Viewport.Height);
+            Viewport viewport = graphics.GraphicsDevice.Viewport;
+            Vector2 windowSize = new Vector2(viewport.Width, viewport.Height);
             Rectangle dest;
             // Letterbox or pillarbox the 1280x720 target into the window at 16:9. For example, a
             // 1280x1024 window (ratio 1.25) gets a 1280x720 rectangle starting 152 pixels down.
@@ -1289,14 +1288,14 @@ namespace madstick2
             {
                 dest = new Rectangle(
                     0,
-                    (int)(((float)(windowSize.Y - (windowSize.X * 720.0f / 1280.0f))) * 0.5f),
+                    (int)((windowSize.Y - windowSize.X * 720.0f / 1280.0f) * 0.5f),
                     (int)windowSize.X,
-                    (int)((windowSize.X * 720.0f / 1280.0f)));
+                    (int)(windowSize.X * 720.0f / 1280.0f));
             }
             else
             {
                 dest = new Rectangle(
-                    (int)(((float)(windowSize.X - (windowSize.Y * 1280.0f / 720.0f))) * 0.5f),
+                    (int)((windowSize.X - windowSize.Y * 1280.0f / 720.0f) * 0.5f),
                     0,
                     (int)(windowSize.Y * 1280.0f / 720.0f),
                     (int)windowSize.Y);
