@@ -319,7 +319,7 @@ namespace madstick2
 
             // The previous pad states are copied before polling, so each flag below is true only
             // on the frame a button goes down.
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < this.states.Length; ++i)
             {
                 this.prevStates[i] = this.states[i];
             }
@@ -328,7 +328,7 @@ namespace madstick2
             this.states[1] = GamePad.GetState(PlayerIndex.Two);
             this.states[2] = GamePad.GetState(PlayerIndex.Three);
             this.states[3] = GamePad.GetState(PlayerIndex.Four);
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < this.keys.Length; ++i)
             {
                 this.keys[i].left = this.states[i].ThumbSticks.Left;
                 this.keys[i].right = this.states[i].ThumbSticks.Right;
@@ -526,7 +526,7 @@ namespace madstick2
             }
 
             bool select = false;
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < this.keys.Length; ++i)
             {
                 if (this.keys[i].down)
                 {
@@ -629,7 +629,7 @@ namespace madstick2
             bool select = false;
             bool cancel = false;
             bool reset = false;
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < this.keys.Length; ++i)
             {
                 if (this.keys[i].select)
                 {
@@ -1120,7 +1120,7 @@ namespace madstick2
             this.puck.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
             // Each pair of active players is tested once (j > i). A hit on either side marks both
             // players.
-            bool[] hit = new bool[8];
+            bool[] hit = new bool[this.player.Length];
             for (int i = 0; i < this.player.Length; ++i)
             {
                 if (this.inputs[i] != InputMode.OFF)
